@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+
+namespace LanlaZa.DesignServiceApplication.Utils
+{
+    /// <summary>
+    /// Splits the resource text into plain parts and "[text|uri]" link parts, kept in reading
+    /// order.
+    /// </summary>
+    internal class LinkDescriptionParser
+    {
+        public readonly List<TextPart> LinkDescription;
+
+        public LinkDescriptionParser()
+        {
+            LinkDescription = new List<TextPart>();
+
+            ParseDescription(ResourceStrings.LinkDescription);
+        }
+
+        private void ParseDescription(string strInput)
+        {
+            if (string.IsNullOrEmpty(strInput)) return;
+
+            // Only the first '[' and first ']' are used per call; the text after ']' is parsed
+            // again, so several links work, but nesting does not, and a missing ']' gives IndexOf
+            // -1 and Substring throws.
+            var iSqBr = strInput.IndexOf('[');
+            if (iSqBr >= 0)
+            {
+                var iSqBr2 = strInput.IndexOf(']');
+                ParseDescription(strInput.Substring(0, iSqBr));
+                ParseDescription(strInput.Substring(iSqBr + 1, iSqBr2 - iSqBr - 1));
+                ParseDescription(strInput.Substring(iSqBr2 + 1));
+            }
+            else
+            {
+                var iSep = strInput.IndexOf('|');
+                // A '|' at index 0 is not taken as a separator, so "|x" becomes plain text with an
+                // empty Uri.
+                LinkDescription.Add(iSep > 0
+                    ? new TextPart(strInput.Substring(0, iSep), strInput.Substring(iSep + 1))
+                    : new TextPart(strInput, string.Empty));
+            }
+        }
+    }
+
+    internal class TextPart
+    {
+        public TextPart(string text, string uri)
+        {
+            Text = text;
+            Uri = uri;
+        }
+
+        public string Text { get; }
+        public string Uri { get; }
+    }
+}
