@@ -42,6 +42,10 @@ namespace LanlaZa.DesignServiceApplication
         public const string RegistryKeyLogLevelDebug = @"LogLevelIsDebug";
         public const string RegistryKeyDontOpenLink = @"DontOpenLink";
         public const string RegistryKeyKeepTempFolder = @"KeepTempFolder";
+        /// <summary>
+        /// Server (scheme, host and port) that replaces the one of every service address when set.
+        /// </summary>
+        public const string RegistryKeyServerUrl = @"ServerUrl";
 
         /// <summary>
         /// Zero-filled buffers of fixed length, 32 and 64 bytes; whatever reads them must not

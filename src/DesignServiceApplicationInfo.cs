@@ -1,7 +1,7 @@
 using LanlaZa.DentalManager.ExtensionAPI;
 using LanlaZa.DentalManager.ExtensionAPI.Framework;
 using LanlaZa.DesignServiceApplication.Utils;
-using LanlaZa.DesignServiceApplication.Utils.Logger;
+using static LanlaZa.DesignServiceApplication.Utils.Logger;
 
 namespace LanlaZa.DesignServiceApplication
 {

@@ -46,7 +46,7 @@ namespace LanlaZa.DesignServiceApplication
             if (service2 is ISettingsUIService settingsUIService)
             {
                 //  --------------------------------------------------- Settings - basic ---------------------------------------------------
-                Fields.Add(new SettingsField("FullContour username", ResourceStrings.DisplayKeyUserName, SettingsFieldType.Text, true));
+                Fields.Add(new SettingsField(Consts.OptionKeyUserName, ResourceStrings.DisplayKeyUserName, SettingsFieldType.Text, true));
                 Fields.Add(new SettingsField("Password", ResourceStrings.DisplayKeyPassword, SettingsFieldType.Password, true));
                 Fields.Add(new MaxDegreeOfParallelismSettingsField());
 
@@ -75,7 +75,7 @@ namespace LanlaZa.DesignServiceApplication
         /// <summary>
         /// These names must match the ones added in InitializeApp exactly, or GetField throws.
         /// </summary>
-        public string UserName => GetValue("FullContour username");
+        public string UserName => GetValue(Consts.OptionKeyUserName);
 
         public string Password => GetValue("Password");
 

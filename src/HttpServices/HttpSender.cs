@@ -102,9 +102,9 @@ namespace LanlaZa.DesignServiceApplication.HttpServices
                 Logger.Log.DebugFormat("{0}: Full server response: {1}", operation, jsonResponse);
                 throw new SendingException(e.Message, 500);
             }
-            // A body that has an error key but no status key counts as an error even though the
+            // A body that has both an error key and a status key counts as an error even though the
             // HTTP status was successful.
-            if (dict.ContainsKey("error") && !dict.ContainsKey("status"))
+            if (dict.ContainsKey("error") && dict.ContainsKey("status"))
             {
                 Logger.Log.DebugFormat("{0}: Server provided JSON error description: {1}", operation, jsonResponse);
                 Logger.Log.ErrorFormat("{0}: Server returned error: code {1}, {2}", operation, int.Parse(dict["status"]),

@@ -23,8 +23,7 @@ namespace LanlaZa.DesignServiceApplication.HttpServices
         public async Task<string> GetLocation(AuthenticationCredentials credentials, string token, CancellationToken cancellationToken = default)
         {
             Logger.Log.Debug("Trying to get location id");
-            // The connect endpoint is fixed here, not taken from configuration.
-            var connectUri = new Uri("https://designservice.example/api/dental_system/v1/connect");
+            var connectUri = new Uri(Consts.DesignServiceConnectUrl);
             var location = await GetLocationId(connectUri, token, credentials, cancellationToken).ConfigureAwait(false);
             Logger.Log.Debug("Successfully got location id");
             return location;

@@ -160,7 +160,7 @@ namespace LanlaZa.DesignServiceApplication.Integration
 			// Dropping (null, null) leaves out orders whose download failed; their error text is
 			// already set on the view model.
 			var downloadedOrders = tasks
-				.Where(t => t.IsCompletedSuccessfully && t.Result != (null, null))
+				.Where(t => t.Status == TaskStatus.RanToCompletion && t.Result != (null, null))
 				.Select(t => t.Result)
 				.ToArray();
 

@@ -16,7 +16,7 @@ namespace LanlaZa.DesignServiceApplication.Utils
 
             RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\FentaNor", true);
 
-            // A missing key leaves all three switches false, while the success statuses are
+            // A missing key leaves all three switches false and ServerUrl null, while the success statuses are
             // already set.
             if (key == null)
                 return;
@@ -25,6 +25,7 @@ namespace LanlaZa.DesignServiceApplication.Utils
             LogLevelIsDebug = System.Convert.ToInt32(key.GetValue("LogLevelIsDebug", 0)) != 0;
             DontOpenLink = System.Convert.ToInt32(key.GetValue("DontOpenLink", 0)) != 0;
             KeepTempFolder = System.Convert.ToInt32(key.GetValue("KeepTempFolder", 0)) != 0;
+            ServerUrl = key.GetValue(Consts.RegistryKeyServerUrl) as string;
         }
 
         public static InternalProperties GetInstance()
@@ -39,5 +40,9 @@ namespace LanlaZa.DesignServiceApplication.Utils
         public bool LogLevelIsDebug { get; }
         public bool DontOpenLink { get; }
         public bool KeepTempFolder { get; }
+        /// <summary>
+        /// Server that every request goes to instead of the one in its URI; null when unset.
+        /// </summary>
+        public string ServerUrl { get; }
     }
 }

@@ -140,7 +140,7 @@ namespace LanlaZa.DesignServiceApplication.Utils
         {
             return HttpPolicyExtensions
                 .HandleTransientHttpError()
-                .OrResult(msg => msg.StatusCode == System.Net.HttpStatusCode.TooManyRequests)
+                .OrResult(msg => msg.StatusCode == (System.Net.HttpStatusCode)429)
                 .WaitAndRetryAsync(3, retryAttempt => 
                     TimeSpan.FromSeconds(Math.Pow(2, retryAttempt)));
         }
