@@ -23,7 +23,7 @@ namespace LanlaZa.DesignServiceApplication.Forms
 
             var layout = new TableLayoutPanel { AutoSize = true, ColumnCount = 1, Dock = DockStyle.Fill };
 
-            var aboutInfo = new RichTextBox { ReadOnly = true, Size = new Size(480, 120), BorderStyle = BorderStyle.None, BackColor = BackColor };
+            var aboutInfo = new RichTextBox { ReadOnly = true, TabStop = false, Size = new Size(480, 80), BorderStyle = BorderStyle.None, BackColor = BackColor };
             using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(typeof(Consts).Namespace + Consts.ResourceNameAboutInfo))
             using (var reader = new StreamReader(stream))
                 aboutInfo.Rtf = reader.ReadToEnd();

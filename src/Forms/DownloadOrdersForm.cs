@@ -50,19 +50,18 @@ namespace LanlaZa.DesignServiceApplication.Forms
             _grid = new DataGridView
             {
                 Size = new Size(720, 260),
+                AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
                 ReadOnly = true,
                 AllowUserToAddRows = false,
                 AllowUserToDeleteRows = false,
                 RowHeadersVisible = false,
                 SelectionMode = DataGridViewSelectionMode.FullRowSelect
             };
-            _grid.Columns.Add(new DataGridViewCheckBoxColumn { Width = 30 });
+            _grid.Columns.Add(new DataGridViewCheckBoxColumn { FillWeight = 15 });
             _grid.Columns.Add("OrderId", ResourceStrings.HeaderOrderId);
             _grid.Columns.Add("DesignServiceStatus", ResourceStrings.HeaderDesignServiceStatus);
             _grid.Columns.Add("InternalStatus", ResourceStrings.HeaderInternalStatus);
             _grid.Columns.Add("DownloadProgress", ResourceStrings.HeaderDownloadProgress);
-            _grid.Columns[2].Width = 240;
-            _grid.Columns[3].Width = 200;
             _grid.CellContentClick += (sender, args) => ToggleRow(args.RowIndex, args.ColumnIndex);
             layout.Controls.Add(_grid);
 

@@ -24,10 +24,10 @@ namespace LanlaZa.DesignServiceApplication.Forms
             var layout = new TableLayoutPanel { AutoSize = true, ColumnCount = 1, Dock = DockStyle.Fill };
             layout.Controls.Add(new Label { Text = ResourceStrings.SentOrdersStatusLabel, AutoSize = true });
 
-            var list = new ListView { View = View.Details, FullRowSelect = true, Size = new Size(640, 200) };
+            var list = new ListView { View = View.Details, FullRowSelect = true, Size = new Size(760, 200) };
             list.Columns.Add(ResourceStrings.SentOrdersStatusColOrderName, 140);
             list.Columns.Add(ResourceStrings.SentOrdersStatusColStatus, 120);
-            list.Columns.Add(ResourceStrings.SentOrdersStatusColMessage, 360);
+            list.Columns.Add(ResourceStrings.SentOrdersStatusColMessage, 480);
             foreach (var info in sentOrders)
                 list.Items.Add(new ListViewItem(new[] { info.OrderName, StatusText(info), info.Description }));
             layout.Controls.Add(list);

@@ -12,6 +12,7 @@ namespace LanlaZa.DesignServiceApplication.HttpServices
     {
         private readonly ITokenHttpService _tokenService;
         private readonly ILocationHttpService _locationService;
+        private readonly SemaphoreSlim _authenticating = new SemaphoreSlim(1);
         private AuthenticationResults _authResults;
 
         public AuthenticationHttpService(ITokenHttpService tokenService, ILocationHttpService locationService)
@@ -37,7 +38,19 @@ namespace LanlaZa.DesignServiceApplication.HttpServices
             return _authResults;
         }
 
-        public async Task<AuthenticationResults> GetAuthResults(CancellationToken cancellationToken = default) =>
-            _authResults ?? await Authenticate(cancellationToken).ConfigureAwait(false);
+        /// <remarks>Requests that start together wait for one authentication and share its results.</remarks>
+        public async Task<AuthenticationResults> GetAuthResults(CancellationToken cancellationToken = default)
+        {
+            if (_authResults != null) return _authResults;
+            await _authenticating.WaitAsync(cancellationToken).ConfigureAwait(false);
+            try
+            {
+                return _authResults ?? await Authenticate(cancellationToken).ConfigureAwait(false);
+            }
+            finally
+            {
+                _authenticating.Release();
+            }
+        }
     }
 }

@@ -24,13 +24,15 @@ namespace LanlaZa.DesignServiceApplication.Integration
 		private readonly IHttpSender _httpSender;
 		private readonly IHttpFileLoader _fileLoader;
 		private readonly IOrdersCommand _ordersCommand;
+		private readonly IOrdersQuery _ordersQuery;
 
-		public OrdersUploader(IOrderService orderService, IHttpSender httpSender, IHttpFileLoader fileLoader, IOrdersCommand ordersCommand)
+		public OrdersUploader(IOrderService orderService, IHttpSender httpSender, IHttpFileLoader fileLoader, IOrdersCommand ordersCommand, IOrdersQuery ordersQuery)
 		{
 			_orderService = orderService ?? throw new ArgumentNullException(nameof(orderService));
 			_httpSender = httpSender ?? throw new ArgumentNullException(nameof(httpSender));
 			_fileLoader = fileLoader ?? throw new ArgumentNullException(nameof(fileLoader));
 			_ordersCommand = ordersCommand ?? throw new ArgumentNullException(nameof(ordersCommand));
+			_ordersQuery = ordersQuery ?? throw new ArgumentNullException(nameof(ordersQuery));
 		}
 
 		public async Task<List<SentOrdersInfo>> SendOrders(string locationId, IEnumerable<string> orderIds, CancellationToken token)
@@ -69,20 +71,37 @@ namespace LanlaZa.DesignServiceApplication.Integration
 			catch (SendingException e)
 			{
 				Logger.Log.Error($"Order {orderId} was not sent: code {e.ExceptionCode}, {e.Message}");
-				// A refusal names the order's status on the service in its error.
-				var serviceStatus = Enum.TryParse<DesignServiceStatus>(e.Message, out var status) ? Utilities.DsStatusDescription(status) : string.Empty;
-				var message = e.ExceptionCode switch
+				switch (e.ExceptionCode)
 				{
-					Consts.ResponseCodeCantSendCheckoutOrder => string.Format(ResourceStrings.CouldntSendOrderFmt, orderName),
-					Consts.ResponseCodeCantSendOrderInStatus => string.Format(ResourceStrings.CouldntSendOrderInStateFmt, orderName, serviceStatus),
-					_ => e.Message
-				};
-				return new SentOrdersInfo(e.ExceptionCode, orderName, serviceStatus, message);
+					case Consts.ResponseCodeCantSendCheckoutOrder:
+						return new SentOrdersInfo(e.ExceptionCode, orderName, ResourceStrings.DsOrderStatusPending, string.Format(ResourceStrings.CouldntSendOrderFmt, orderName));
+					case Consts.ResponseCodeCantSendOrderInStatus:
+						var serviceStatus = await GetServiceStatus(locationId, orderId, token).ConfigureAwait(false) ?? e.Message;
+						return new SentOrdersInfo(e.ExceptionCode, orderName, serviceStatus, string.Format(ResourceStrings.CouldntSendOrderInStateFmt, orderName, serviceStatus));
+					default:
+						return new SentOrdersInfo(e.ExceptionCode, orderName, string.Empty, e.Message);
+				}
 			}
 			catch (Exception e) when (!(e is OperationCanceledException))
 			{
 				Logger.Log.Error($"Order {orderId} was not sent", e);
 				return new SentOrdersInfo(500, orderName, string.Empty, e.Message);
+			}
+		}
+
+		/// <summary>
+		/// The description of the order's status on the design service; null when it can't be had
+		/// </summary>
+		private async Task<string> GetServiceStatus(string locationId, string orderId, CancellationToken token)
+		{
+			try
+			{
+				return Utilities.DsStatusDescription((await _ordersQuery.GetOrder(locationId, orderId, token).ConfigureAwait(false)).Status);
+			}
+			catch (SendingException e)
+			{
+				Logger.Log.Error($"Can't get the status of order {orderId}: {e.Message}");
+				return null;
 			}
 		}
 
