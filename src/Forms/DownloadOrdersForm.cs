@@ -138,9 +138,10 @@ namespace LanlaZa.DesignServiceApplication.Forms
         {
             if (_downloading == null) return;
 
+            e.Cancel = MessageBox.Show(this, ResourceStrings.WarningCancelDownloadingOrdersLabel, ResourceStrings.ApplicationName, MessageBoxButtons.YesNo) != DialogResult.Yes;
+            // A download that ended while the user was asked leaves nothing to cancel.
+            if (e.Cancel || _downloading == null) return;
             e.Cancel = true;
-            if (MessageBox.Show(this, ResourceStrings.WarningCancelDownloadingOrdersLabel, ResourceStrings.ApplicationName, MessageBoxButtons.YesNo) != DialogResult.Yes)
-                return;
             _closeAfterDownload = true;
             _downloading.Cancel();
         }

@@ -78,10 +78,24 @@ namespace DesignService
             }
             catch (Exception e)
             {
-                code = Send(context.Response, 500, Error(500, "Internal error", e.Message));
+                // A client that went away (a cancelled download) can't be answered either.
+                code = 500;
+                try
+                {
+                    Send(context.Response, 500, Error(500, "Internal error", e.Message));
+                }
+                catch (Exception)
+                {
+                }
             }
             Log($"{request.HttpMethod} {request.Url.PathAndQuery} -> {code}");
-            context.Response.Close();
+            try
+            {
+                context.Response.Close();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         private int Answer(HttpListenerRequest request, HttpListenerResponse response)
