@@ -59,10 +59,8 @@ namespace DentalManagerHost
 
         public bool Matches(string value)
         {
-            value = value ?? string.Empty;
-            var found = SearchMode == SearchMode.Begins ? value.StartsWith(Text, StringComparison.OrdinalIgnoreCase)
-                : SearchMode == SearchMode.Contains ? value.IndexOf(Text, StringComparison.OrdinalIgnoreCase) >= 0
-                : string.Equals(value, Text, StringComparison.OrdinalIgnoreCase);
+            // Begins, the only search mode, is a prefix test.
+            var found = (value ?? string.Empty).StartsWith(Text, StringComparison.OrdinalIgnoreCase);
             return found != Inverse;
         }
 

@@ -5,7 +5,7 @@ namespace LanlaZa.DentalManager.ExtensionAPI.Enums
 
     public enum SearchColumn { OrderStatus, OrderStatusDescription }
 
-    public enum SearchMode { Begins, Contains, Equals }
+    public enum SearchMode { Begins }
 
     public enum SearchType { String }
 
