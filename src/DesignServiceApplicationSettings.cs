@@ -29,9 +29,10 @@ namespace LanlaZa.DesignServiceApplication
 
         public override void InitializeApp(IContext platformContext)
         {
-            // Cleared first so a service from an earlier initialization is not kept when the
-            // lookup below fails.
+            // Cleared first so a service or fields from an earlier initialization are not kept
+            // when the lookup below fails.
             SettingsSvc = null;
+            Fields.Clear();
 
             base.InitializeApp(platformContext);
 

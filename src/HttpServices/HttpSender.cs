@@ -88,7 +88,7 @@ namespace LanlaZa.DesignServiceApplication.HttpServices
                             .Select(x => new KeyValuePair<string, string>(x.Key, x.Value.ToString()))
                             .ToDictionary(x => x.Key, x => x.Value);
             }
-            catch (InvalidOperationException)
+            catch (JsonException)
             {
                 Logger.Log.ErrorFormat("{0}: Request is successful, but response is not JSON", operation);
                 Logger.Log.DebugFormat("{0}: Full server response: {1}", operation, jsonResponse);
@@ -217,10 +217,19 @@ namespace LanlaZa.DesignServiceApplication.HttpServices
                 // ends as OperationCanceledException.
                 token.ThrowIfCancellationRequested();
             }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 //Typical exception: "Cannot access a disposed object"
                 throw new Exception(e.ToString());
+            }
+            finally
+            {
+                // The body is in byteResponse now; status code and reason phrase stay readable.
+                response.Dispose();
             }
 
             // The body is read before the status check so that error responses carry their payload

@@ -70,6 +70,7 @@ namespace LanlaZa.DesignServiceApplication.Integration
 			if (!File.Exists(zipArchivePath))
 			{
 				Logger.Log.Error($"The import file {zipArchivePath} doesn't exist. Order - {orderId}");
+				ExtensionUtils.ReleaseObject(order);
 				return OrderOperationResult.ImportError;
 			}
 

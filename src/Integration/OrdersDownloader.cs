@@ -84,10 +84,12 @@ namespace LanlaZa.DesignServiceApplication.Integration
 		{
 			Logger.Log.Debug($"Getting order information. Id - {orderId}, locationId - {locationId}");
 			var result = new DownloadOrderRowViewModel(orderId);
+			var isSlotTaken = false;
 
 			try
 			{
 				await _semaphore.WaitAsync(token);
+				isSlotTaken = true;
 				var downloadOrderInfo = await _ordersQuery.GetDownloadInfo(locationId, orderId, token);
 
 				Logger.Log.Debug($"Successfully got order information. Id - {orderId}, locationId - {locationId}");
@@ -104,7 +106,8 @@ namespace LanlaZa.DesignServiceApplication.Integration
 			}
 			finally
 			{
-				_semaphore.Release();
+				// A wait that was cancelled took no slot, so there is none to give back.
+				if (isSlotTaken) _semaphore.Release();
 			}
 
 			return result;
@@ -199,9 +202,11 @@ namespace LanlaZa.DesignServiceApplication.Integration
 			string locationId,
 			CancellationToken token)
 		{
+			var isSlotTaken = false;
 			try
 			{
 				await _semaphore.WaitAsync(token);
+				isSlotTaken = true;
 
 				void progressHandler(byte progressValue)
 				{
@@ -229,7 +234,7 @@ namespace LanlaZa.DesignServiceApplication.Integration
 			}
 			finally
 			{
-				_semaphore.Release();
+				if (isSlotTaken) _semaphore.Release();
 			}
 		}
 
@@ -239,9 +244,11 @@ namespace LanlaZa.DesignServiceApplication.Integration
 			string zipArchivePath,
 			CancellationToken token)
 		{
+			var isSlotTaken = false;
 			try
 			{
 				await _semaphore.WaitAsync(token);
+				isSlotTaken = true;
 				viewModel.SetInternalStatus(ResourceStrings.InternalStatusImporting);
 
 				var isImportSuccessful = ImportOrder(viewModel, zipArchivePath);
@@ -287,7 +294,7 @@ namespace LanlaZa.DesignServiceApplication.Integration
 			}
 			finally
 			{
-				_semaphore.Release();
+				if (isSlotTaken) _semaphore.Release();
 			}
 		}
 

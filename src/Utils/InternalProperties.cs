@@ -26,6 +26,7 @@ namespace LanlaZa.DesignServiceApplication.Utils
             DontOpenLink = System.Convert.ToInt32(key.GetValue("DontOpenLink", 0)) != 0;
             KeepTempFolder = System.Convert.ToInt32(key.GetValue("KeepTempFolder", 0)) != 0;
             ServerUrl = key.GetValue(Consts.RegistryKeyServerUrl) as string;
+            key.Dispose();
         }
 
         public static InternalProperties GetInstance()

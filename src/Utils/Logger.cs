@@ -10,16 +10,19 @@ namespace LanlaZa.DesignServiceApplication.Utils
 {
     public static class Logger
     {
-        private static bool _initialized;
+        private static volatile bool _initialized;
+        private static readonly object InitLock = new object();
         /// <summary>
         /// Initialises lazily on first access, so logging works even if InitLogger was never
-        /// called; the check is not locked.
+        /// called; threads that come first together initialise it once.
         /// </summary>
         public static ILog Log
         {
             get
             {
-                if (!_initialized) InitLogger();
+                if (!_initialized)
+                    lock (InitLock)
+                        if (!_initialized) InitLogger();
                 return LogManager.GetLogger("DesignServiceLogger");
             }
         }

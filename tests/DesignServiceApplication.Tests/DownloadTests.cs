@@ -1,10 +1,14 @@
+using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using LanlaZa.DesignServiceApplication;
 using LanlaZa.DesignServiceApplication.Forms.ViewModels;
+using LanlaZa.DesignServiceApplication.Integration;
 using LanlaZa.DesignServiceApplication.Integration.Abstract;
 using LanlaZa.DesignServiceApplication.Integration.Models;
 using Microsoft.Extensions.DependencyInjection;
@@ -83,6 +87,33 @@ namespace DesignServiceApplication.Tests
                 Assert.True(missing.HasDesignServiceError);
                 Assert.False(File.Exists(DesignFile("R3")));
                 Assert.Equal("ready_for_download", _fixture.Service.Orders["R3"].Status);
+            });
+        }
+
+        [Fact]
+        public async Task WaitsCancelledBeforeTheyTookASlotGiveNoSlotBack()
+        {
+            _fixture.Operator("C1", "ready_for_download", Design("C1"));
+            await WithDownloader(async (downloader, locationId) =>
+            {
+                var semaphore = (SemaphoreSlim)typeof(OrdersDownloader)
+                    .GetField("_semaphore", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(downloader);
+                var slots = semaphore.CurrentCount;
+                var row = await downloader.LoadOrder(locationId, "C1", CancellationToken.None);
+                var cancellation = new CancellationTokenSource();
+                row.PropertyChanged += (sender, e) =>
+                {
+                    if (row.InternalStatus == ResourceStrings.InternalStatusWaitingForImport) cancellation.Cancel();
+                };
+
+                // Cancelled after the download, while the import waits; then while the download waits.
+                Assert.Empty(await downloader.DownloadOrders(locationId, new[] { row }, cancellation.Token));
+                Assert.Equal(ResourceStrings.DsOrderStatusCancelled, row.InternalStatus);
+                Assert.Equal(100, row.DownloadProgressPercentage);
+                Assert.Empty(await downloader.DownloadOrders(locationId, new[] { row }, cancellation.Token));
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => downloader.LoadOrder(locationId, "C1", cancellation.Token));
+
+                Assert.Equal(slots, semaphore.CurrentCount);
             });
         }
     }

@@ -34,13 +34,18 @@ namespace DesignServiceApplication.Tests
             Service = new DesignServiceStub(port, new[] { $"{User}:{Password}" }) { Log = Requests.Enqueue };
             Service.Start();
 
+            object serverUrl, dontOpenLink;
             using (var key = Registry.CurrentUser.CreateSubKey(Consts.RegistryKeyFentaNor))
             {
-                var serverUrl = key.GetValue(Consts.RegistryKeyServerUrl);
-                var dontOpenLink = key.GetValue(Consts.RegistryKeyDontOpenLink);
+                serverUrl = key.GetValue(Consts.RegistryKeyServerUrl);
+                dontOpenLink = key.GetValue(Consts.RegistryKeyDontOpenLink);
                 key.SetValue(Consts.RegistryKeyServerUrl, Service.BaseUrl);
                 key.SetValue(Consts.RegistryKeyDontOpenLink, 1);
-                InternalProperties.GetInstance();
+            }
+            // Mono drops every open handle of a key when one of them is closed, as the plug-in does.
+            InternalProperties.GetInstance();
+            using (var key = Registry.CurrentUser.CreateSubKey(Consts.RegistryKeyFentaNor))
+            {
                 Restore(key, Consts.RegistryKeyServerUrl, serverUrl);
                 Restore(key, Consts.RegistryKeyDontOpenLink, dontOpenLink);
             }

@@ -107,19 +107,33 @@ namespace DesignServiceApplication.Tests
             if (expectedMessage != null) Assert.Equal(expectedMessage, e.Message);
         }
 
+        [Fact]
+        public async Task HttpSenderLetsACancelWhileTheAnswerIsReadThroughAsCancellation()
+        {
+            var cancellation = new CancellationTokenSource();
+            var sender = new HttpSender(new HttpClient(new CannedHandler(HttpStatusCode.OK, "{}", cancellation)));
+            await Assert.ThrowsAnyAsync<System.OperationCanceledException>(() =>
+                sender.SendRequestAndParseResponse(new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/"), "test", cancellation.Token));
+        }
+
         private class CannedHandler : HttpMessageHandler
         {
             private readonly HttpStatusCode _code;
             private readonly string _body;
+            private readonly CancellationTokenSource _cancelOnAnswer;
 
-            public CannedHandler(HttpStatusCode code, string body)
+            public CannedHandler(HttpStatusCode code, string body, CancellationTokenSource cancelOnAnswer = null)
             {
                 _code = code;
                 _body = body;
+                _cancelOnAnswer = cancelOnAnswer;
             }
 
-            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
-                Task.FromResult(new HttpResponseMessage(_code) { Content = new StringContent(_body, Encoding.UTF8) });
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                _cancelOnAnswer?.Cancel();
+                return Task.FromResult(new HttpResponseMessage(_code) { Content = new StringContent(_body, Encoding.UTF8) });
+            }
         }
     }
 }
