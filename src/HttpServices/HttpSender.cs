@@ -228,7 +228,7 @@ namespace LanlaZa.DesignServiceApplication.HttpServices
             }
             finally
             {
-                // The body is in byteResponse now; status code and reason phrase stay readable.
+                // Disposing releases the content only; status code and reason phrase stay readable below.
                 response.Dispose();
             }
 
