@@ -48,7 +48,7 @@ namespace LanlaZa.DesignServiceApplication
             {
                 //  --------------------------------------------------- Settings - basic ---------------------------------------------------
                 Fields.Add(new SettingsField(Consts.OptionKeyUserName, ResourceStrings.DisplayKeyUserName, SettingsFieldType.Text, true));
-                Fields.Add(new SettingsField("Password", ResourceStrings.DisplayKeyPassword, SettingsFieldType.Password, true));
+                Fields.Add(new SettingsField(Consts.OptionKeyPassword, ResourceStrings.DisplayKeyPassword, SettingsFieldType.Password, true));
                 Fields.Add(new MaxDegreeOfParallelismSettingsField());
 
                 foreach (var field in Fields)
@@ -78,7 +78,7 @@ namespace LanlaZa.DesignServiceApplication
         /// </summary>
         public string UserName => GetValue(Consts.OptionKeyUserName);
 
-        public string Password => GetValue("Password");
+        public string Password => GetValue(Consts.OptionKeyPassword);
 
         public uint MaxDegreeOfParallelism
         {
@@ -87,7 +87,7 @@ namespace LanlaZa.DesignServiceApplication
                 // A missing or non-numeric stored value falls back to 3. The result is capped at
                 // twice the processor count, so with 8 processors a stored 20 returns 16. A stored
                 // 0 is returned unchanged.
-                UInt32 maxDegreeOfParallelism = (uint)(uint.TryParse(GetValue("MaxDegreeOfParallelism"), out var result) ? result : 3);
+                UInt32 maxDegreeOfParallelism = (uint)(uint.TryParse(GetValue(Consts.MaxDegreeOfParallelism), out var result) ? result : 3);
                 var maxValue = (uint)(Environment.ProcessorCount * 2);
                 return maxDegreeOfParallelism > maxValue ? maxValue : maxDegreeOfParallelism;
             }

@@ -104,12 +104,12 @@ namespace LanlaZa.DesignServiceApplication.HttpServices
             }
             // A body that has both an error key and a status key counts as an error even though the
             // HTTP status was successful.
-            if (dict.ContainsKey("error") && dict.ContainsKey("status"))
+            if (dict.ContainsKey(Consts.DsResponseKeyError) && dict.ContainsKey(Consts.DsResponseKeyStatus))
             {
                 Logger.Log.DebugFormat("{0}: Server provided JSON error description: {1}", operation, jsonResponse);
-                Logger.Log.ErrorFormat("{0}: Server returned error: code {1}, {2}", operation, int.Parse(dict["status"]),
-                    dict["error"]);
-                throw new SendingException(dict["message"], int.Parse(dict["status"]));
+                Logger.Log.ErrorFormat("{0}: Server returned error: code {1}, {2}", operation, int.Parse(dict[Consts.DsResponseKeyStatus]),
+                    dict[Consts.DsResponseKeyError]);
+                throw new SendingException(dict[Consts.DsResponseKeyMessage], int.Parse(dict[Consts.DsResponseKeyStatus]));
             }
 
             return dict;
@@ -155,13 +155,13 @@ namespace LanlaZa.DesignServiceApplication.HttpServices
                         .Select(x => new KeyValuePair<string, string>(x.Key, x.Value.ToString()))
                         .ToDictionary(x => x.Key, x => x.Value);
                     Logger.Log.DebugFormat("{0}: Server provided JSON error description: {1}", operation, responseString);
-                    if (errorDescription.ContainsKey("message"))
-                        errMsg = errorDescription["message"];
+                    if (errorDescription.ContainsKey(Consts.DsResponseKeyMessage))
+                        errMsg = errorDescription[Consts.DsResponseKeyMessage];
                     // When both keys exist, error wins over message because it is assigned last.
-                    if (errorDescription.ContainsKey("error"))
-                        errMsg = errorDescription["error"];
-                    if (errorDescription.ContainsKey("status"))
-                        errCode = int.Parse(errorDescription["status"]);
+                    if (errorDescription.ContainsKey(Consts.DsResponseKeyError))
+                        errMsg = errorDescription[Consts.DsResponseKeyError];
+                    if (errorDescription.ContainsKey(Consts.DsResponseKeyStatus))
+                        errCode = int.Parse(errorDescription[Consts.DsResponseKeyStatus]);
                     Logger.Log.ErrorFormat("{0}: Server returned error: code {1}, {2}", operation, errCode, errMsg);
                 }
                 catch

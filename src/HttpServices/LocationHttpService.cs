@@ -45,14 +45,14 @@ namespace LanlaZa.DesignServiceApplication.HttpServices
             {
                 RequestUri = uri,
                 Method = HttpMethod.Post,
-                Headers = { { "access_token", token } },
+                Headers = { { Consts.DsHeaderKeyToken, token } },
                 Content = new StringContent(json, Encoding.UTF8, "application/json")
             };
             // Server error descriptions and failed statuses throw from here, so the code below
             // only handles a parsed success body without a usable id.
             var serverResponse = await _httpSender.SendRequestAndParseResponse(request, "Getting location id", cancellationToken).ConfigureAwait(false);
-            if (serverResponse.ContainsKey("location_id"))
-                locationId = serverResponse["location_id"];
+            if (serverResponse.ContainsKey(Consts.DsResponseKeyLocationId))
+                locationId = serverResponse[Consts.DsResponseKeyLocationId];
             if (!string.IsNullOrEmpty(locationId))
                 return locationId;
             Logger.Log.Error("No location id in server response.");

@@ -342,7 +342,7 @@ namespace LanlaZa.DesignServiceApplication.Integration
 		{
 			var location = Reflection::Assembly.GetExecutingAssembly().Location;
 			var fullFilePath = System.IO.Path.GetDirectoryName(location);
-			var exportPath = Path.Combine(fullFilePath, "ExportData");
+			var exportPath = Path.Combine(fullFilePath, Consts.DownloadFolderName);
 
 			if (!System.IO.Directory.Exists(exportPath))
 			{
@@ -350,7 +350,7 @@ namespace LanlaZa.DesignServiceApplication.Integration
 			}
 
 			// For order "A1" this gives <assembly directory>\ExportData\A1.zip.
-			return Path.Combine(exportPath, $"{orderId}.zip");
+			return Path.Combine(exportPath, orderId + Consts.ZipExt);
 		}
 
 		/// <summary>

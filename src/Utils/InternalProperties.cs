@@ -14,7 +14,7 @@ namespace LanlaZa.DesignServiceApplication.Utils
                 0, 200, 201
             };
 
-            RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\FentaNor", true);
+            RegistryKey key = Registry.CurrentUser.OpenSubKey(Consts.RegistryKeyFentaNor, true);
 
             // A missing key leaves all three switches false and ServerUrl null, while the success statuses are
             // already set.
@@ -22,9 +22,9 @@ namespace LanlaZa.DesignServiceApplication.Utils
                 return;
 
             // Convert to bool
-            LogLevelIsDebug = System.Convert.ToInt32(key.GetValue("LogLevelIsDebug", 0)) != 0;
-            DontOpenLink = System.Convert.ToInt32(key.GetValue("DontOpenLink", 0)) != 0;
-            KeepTempFolder = System.Convert.ToInt32(key.GetValue("KeepTempFolder", 0)) != 0;
+            LogLevelIsDebug = System.Convert.ToInt32(key.GetValue(Consts.RegistryKeyLogLevelDebug, 0)) != 0;
+            DontOpenLink = System.Convert.ToInt32(key.GetValue(Consts.RegistryKeyDontOpenLink, 0)) != 0;
+            KeepTempFolder = System.Convert.ToInt32(key.GetValue(Consts.RegistryKeyKeepTempFolder, 0)) != 0;
             ServerUrl = key.GetValue(Consts.RegistryKeyServerUrl) as string;
             key.Dispose();
         }

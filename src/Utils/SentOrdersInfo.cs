@@ -22,8 +22,8 @@ namespace LanlaZa.DesignServiceApplication.Utils
                 // Success
                 0 => 0,
                 200 => 0,
-                42 => 1,
-                43 => 1,
+                Consts.ResponseCodeCantSendCheckoutOrder => 1,
+                Consts.ResponseCodeCantSendOrderInStatus => 1,
                 _ => 2,
             };
         }
