@@ -28,8 +28,7 @@ namespace LanlaZa.DesignServiceApplication
 
             // A null context or a missing service leaves the service null, so this whole block is
             // skipped.
-            var service = platformContext?.GetService(typeof(IDentalOrdersService).GUID);
-            if (service is IDentalOrdersService ordersService)
+            if (platformContext?.GetService(typeof(IDentalOrdersService).GUID) is IDentalOrdersService ordersService)
             {
                 foreach (DesignServiceStatus dsStatus in Enum.GetValues(typeof(DesignServiceStatus)))
                 {
@@ -47,8 +46,7 @@ namespace LanlaZa.DesignServiceApplication
                 AddAppSearch(ordersService, new[] { ResourceStrings.DsOrderStatusSentForDesign, ResourceStrings.DsOrderStatusReadyForDownload }, true, $"{ResourceStrings.ApplicationName}: {ResourceStrings.FilterAllOtherStatuses}");
             }
 
-            var service2 = platformContext?.GetService(typeof(IClientActionsService).GUID);
-            if (service2 is IClientActionsService clientActionsService)
+            if (platformContext?.GetService(typeof(IClientActionsService).GUID) is IClientActionsService clientActionsService)
             {
                 clientActionsService.RegisterAction(new ActionSendOrdersToDesignCenter());
                 clientActionsService.RegisterAction(new ActionDownloadOrdersFromDesignCenter());

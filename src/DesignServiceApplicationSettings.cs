@@ -36,15 +36,13 @@ namespace LanlaZa.DesignServiceApplication
 
             base.InitializeApp(platformContext);
 
-            var service = PlatformContext?.GetService(typeof(IApplicationSettingsService).GUID);
-            if (service is IApplicationSettingsService settingsService)
+            if (PlatformContext?.GetService(typeof(IApplicationSettingsService).GUID) is IApplicationSettingsService settingsService)
                 SettingsSvc = settingsService;
 
-            var service2 = PlatformContext?.GetService(typeof(ISettingsUIService).GUID);
             // Fields, actions and proxy values are set up only when the settings UI service
             // exists. Otherwise Fields stays empty and every GetValue call throws
             // KeyNotFoundException.
-            if (service2 is ISettingsUIService settingsUIService)
+            if (PlatformContext?.GetService(typeof(ISettingsUIService).GUID) is ISettingsUIService settingsUIService)
             {
                 //  --------------------------------------------------- Settings - basic ---------------------------------------------------
                 Fields.Add(new SettingsField(Consts.OptionKeyUserName, ResourceStrings.DisplayKeyUserName, SettingsFieldType.Text, true));
@@ -59,8 +57,7 @@ namespace LanlaZa.DesignServiceApplication
                 settingsUIService.RegisterAction(new SettingsActionLogOut());
                 settingsUIService.RegisterAction(new SettingsActionShowAboutInfo());
 
-                var service3 = PlatformContext?.GetService(typeof(IEnvironmentService).GUID);
-                if (service3 is IEnvironmentService environmentService)
+                if (PlatformContext?.GetService(typeof(IEnvironmentService).GUID) is IEnvironmentService environmentService)
                 {
                     environmentService.GetProxySettings(out var proxyUrl, out var proxyUser, out var proxyPass);
                     // The proxy values stay null when the environment service is unavailable.
@@ -87,7 +84,7 @@ namespace LanlaZa.DesignServiceApplication
                 // A missing or non-numeric stored value falls back to 3. The result is capped at
                 // twice the processor count, so with 8 processors a stored 20 returns 16. A stored
                 // 0 is returned unchanged.
-                UInt32 maxDegreeOfParallelism = (uint)(uint.TryParse(GetValue(Consts.MaxDegreeOfParallelism), out var result) ? result : 3);
+                uint maxDegreeOfParallelism = uint.TryParse(GetValue(Consts.MaxDegreeOfParallelism), out var result) ? result : 3;
                 var maxValue = (uint)(Environment.ProcessorCount * 2);
                 return maxDegreeOfParallelism > maxValue ? maxValue : maxDegreeOfParallelism;
             }

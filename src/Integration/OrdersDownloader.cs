@@ -13,7 +13,7 @@ using LanlaZa.DesignServiceApplication.Utils.Extensions;
 using ExtensionUtils = LanlaZa.DentalManager.ExtensionAPI.Framework.ExtensionUtils;
 using File = System.IO.File;
 using Path = System.IO.Path;
-using Reflection = System.Reflection;
+using Assembly = System.Reflection.Assembly;
 
 namespace LanlaZa.DesignServiceApplication.Integration
 {
@@ -340,8 +340,8 @@ namespace LanlaZa.DesignServiceApplication.Integration
 
 		private string CreateTemporaryImportFilePath(string orderId)
 		{
-			var location = Reflection::Assembly.GetExecutingAssembly().Location;
-			var fullFilePath = System.IO.Path.GetDirectoryName(location);
+			var location = Assembly.GetExecutingAssembly().Location;
+			var fullFilePath = Path.GetDirectoryName(location);
 			var exportPath = Path.Combine(fullFilePath, Consts.DownloadFolderName);
 
 			if (!System.IO.Directory.Exists(exportPath))

@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using LanlaZa.DentalManager.ExtensionAPI;
+using LanlaZa.DentalManager.ExtensionAPI.Services;
 using LanlaZa.DesignServiceApplication.HttpServices;
 using LanlaZa.DesignServiceApplication.HttpServices.Abstract;
 using LanlaZa.DesignServiceApplication.HttpServices.RequestHandlers;
@@ -104,10 +105,7 @@ namespace LanlaZa.DesignServiceApplication.Utils
             {
                 // The platform hands out services by interface GUID; a missing or null context
                 // falls through to the exception below.
-                var platformContextService =
-                    platformContext?.GetService(
-                        typeof(LanlaZa.DentalManager.ExtensionAPI.Services.IDentalOrdersService).GUID);
-                if (platformContextService is LanlaZa.DentalManager.ExtensionAPI.Services.IDentalOrdersService dentalOrdersService)
+                if (platformContext?.GetService(typeof(IDentalOrdersService).GUID) is IDentalOrdersService dentalOrdersService)
                 {
                     return new OrderService(dentalOrdersService);
                 }
@@ -136,7 +134,7 @@ namespace LanlaZa.DesignServiceApplication.Utils
         /// Retries 5xx, 408, network failures and 429 up to 3 times, waiting 2, 4 and then 8
         /// seconds (2^attempt); four attempts in all, about 14 seconds of waiting.
         /// </summary>
-        private IAsyncPolicy<System.Net.Http.HttpResponseMessage> GetRetryPolicy()
+        private IAsyncPolicy<HttpResponseMessage> GetRetryPolicy()
         {
             return HttpPolicyExtensions
                 .HandleTransientHttpError()

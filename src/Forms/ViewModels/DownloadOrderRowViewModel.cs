@@ -150,7 +150,7 @@ namespace LanlaZa.DesignServiceApplication.Forms.ViewModels
       {
         // Reference comparison, so an equal but new result object is still stored and re-evaluates
         // eligibility and errors.
-        if ((object)_downloadLinkResult == (object)value) return;
+        if (_downloadLinkResult == value) return;
         _downloadLinkResult = value;
         // An error in the link is copied into the internal status, so the row shows it without a
         // separate call. Setting a link without an error does not clear an earlier internal error.
