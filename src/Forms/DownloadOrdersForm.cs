@@ -178,7 +178,7 @@ namespace LanlaZa.DesignServiceApplication.Forms
             var cells = _grid.Rows[index].Cells;
             cells[ColumnSelected].Value = row.IsSelected;
             cells[1].Value = row.OrderId;
-            cells[2].Value = row.DisplayDesignSeviceStatus;
+            cells[2].Value = row.DisplayDesignServiceStatus;
             cells[3].Value = row.InternalStatus;
             cells[3].Style.ForeColor = row.IsInternalError ? Color.Red : _grid.DefaultCellStyle.ForeColor;
             cells[4].Value = $"{row.DownloadProgressPercentage}%";

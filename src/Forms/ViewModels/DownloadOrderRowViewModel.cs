@@ -60,14 +60,14 @@ namespace LanlaZa.DesignServiceApplication.Forms.ViewModels
         // Eligibility and display text derive from the status and have no setters, so their change
         // notifications must be raised here.
         OnPropertyChanged(nameof(IsEnabledForDownloading));
-        OnPropertyChanged(nameof(DisplayDesignSeviceStatus));
+        OnPropertyChanged(nameof(DisplayDesignServiceStatus));
       }
     }
 
     /// <summary>
     /// Get the Display Design Service status (can be Design Status or Error)
     /// </summary>
-    public string DisplayDesignSeviceStatus => HasDesignServiceError ? DesignServiceError : Utilities.DsStatusDescription(_status);
+    public string DisplayDesignServiceStatus => HasDesignServiceError ? DesignServiceError : Utilities.DsStatusDescription(_status);
 
     /// <summary>
     /// Get\Set the Internal status
@@ -112,7 +112,7 @@ namespace LanlaZa.DesignServiceApplication.Forms.ViewModels
         // dependent properties are raised.
         OnPropertyChanged(nameof(IsEnabledForDownloading));
         OnPropertyChanged(nameof(HasDesignServiceError));
-        OnPropertyChanged(nameof(DisplayDesignSeviceStatus));
+        OnPropertyChanged(nameof(DisplayDesignServiceStatus));
       }
     }
 
