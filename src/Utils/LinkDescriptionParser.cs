@@ -24,21 +24,21 @@ namespace LanlaZa.DesignServiceApplication.Utils
             // Only the first '[' and first ']' are used per call; the text after ']' is parsed
             // again, so several links work, but nesting does not, and a missing ']' gives IndexOf
             // -1 and Substring throws.
-            var iSqBr = strInput.IndexOf('[');
-            if (iSqBr >= 0)
+            var openBracketIndex = strInput.IndexOf('[');
+            if (openBracketIndex >= 0)
             {
-                var iSqBr2 = strInput.IndexOf(']');
-                ParseDescription(strInput.Substring(0, iSqBr));
-                ParseDescription(strInput.Substring(iSqBr + 1, iSqBr2 - iSqBr - 1));
-                ParseDescription(strInput.Substring(iSqBr2 + 1));
+                var closeBracketIndex = strInput.IndexOf(']');
+                ParseDescription(strInput.Substring(0, openBracketIndex));
+                ParseDescription(strInput.Substring(openBracketIndex + 1, closeBracketIndex - openBracketIndex - 1));
+                ParseDescription(strInput.Substring(closeBracketIndex + 1));
             }
             else
             {
-                var iSep = strInput.IndexOf('|');
+                var separatorIndex = strInput.IndexOf('|');
                 // A '|' at index 0 is not taken as a separator, so "|x" becomes plain text with an
                 // empty Uri.
-                LinkDescription.Add(iSep > 0
-                    ? new TextPart(strInput.Substring(0, iSep), strInput.Substring(iSep + 1))
+                LinkDescription.Add(separatorIndex > 0
+                    ? new TextPart(strInput.Substring(0, separatorIndex), strInput.Substring(separatorIndex + 1))
                     : new TextPart(strInput, string.Empty));
             }
         }
